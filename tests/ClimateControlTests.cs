@@ -21,10 +21,9 @@ public class ClimateControlTests
         loadLog = log.ToString();
     }
 
-    /// <summary>Seats a local player in a vehicle of a class id of its own, since InCabin caches by
-    /// class id.</summary>
-    private static PlayerEntityStats Seat(
-        string className, string property, float outside = 100f, float core = 90f)
+    /// <summary>Seats a local player, 90 F at 100 F outside, in a vehicle of a class id of its own,
+    /// since InCabin caches by class id.</summary>
+    private static PlayerEntityStats Seat(string className, string property)
     {
         int classId = nextClassId++;
         EntityClass.list[classId] = new EntityClass { entityClassName = className };
@@ -37,8 +36,8 @@ public class ClimateControlTests
         }
 
         var player = new EntityPlayerLocal { entityId = 1, AttachedToEntity = vehicle };
-        player.Buffs.SetCustomVar("_outsidetemp", outside, true);
-        return new PlayerEntityStats { m_entity = player, CoreTemp = core };
+        player.Buffs.SetCustomVar("_outsidetemp", 100f, true);
+        return new PlayerEntityStats { m_entity = player, CoreTemp = 90f };
     }
 
     private static bool Sheltered(EntityAlive target, string buff, bool invert = false)
