@@ -112,11 +112,11 @@ public static class BabyWarlockM6ClimateControl
             return false;
         }
 
-        bool named;
+        bool controlled;
 
         // Cached once per class id and never cleared, so later changes to the vehicle's properties
         // are not picked up.
-        if (!byClass.TryGetValue(vehicle.entityClass, out named))
+        if (!byClass.TryGetValue(vehicle.entityClass, out controlled))
         {
             EntityClass cls;
             string className = EntityClass.list.TryGetValue(vehicle.entityClass, out cls)
@@ -124,19 +124,19 @@ public static class BabyWarlockM6ClimateControl
                     ? cls.entityClassName
                     : "";
 
-            string deck = vehicle.vehicle != null && vehicle.vehicle.Properties != null
+            string property = vehicle.vehicle != null && vehicle.vehicle.Properties != null
                 ? vehicle.vehicle.Properties.GetString(PropertyName)
                 : null;
 
             // The property must read "true", in any letter case. A missing property or class name
             // is not climate controlled.
-            named = BuiltIn.Contains(className)
-                || string.Equals(deck, "true", StringComparison.OrdinalIgnoreCase);
+            controlled = BuiltIn.Contains(className)
+                || string.Equals(property, "true", StringComparison.OrdinalIgnoreCase);
 
-            byClass[vehicle.entityClass] = named;
+            byClass[vehicle.entityClass] = controlled;
         }
 
-        return named;
+        return controlled;
     }
 
     /// <summary>The cabin's set point: 65 F, rising up to 70 F as the outside goes from 30 F to
