@@ -195,11 +195,11 @@ public static class BabyWarlockM6ClimateControl
                 }
 
                 bool inCabin = InCabin(entity);
-                bool aboard = entity.Buffs.HasBuff(BuffName);
+                bool buffed = entity.Buffs.HasBuff(BuffName);
 
                 if (!inCabin)
                 {
-                    if (aboard)
+                    if (buffed)
                     {
                         // The buff is only removed here, on the first tick outside a cabin. A
                         // player still buffed stays buffed until this patch runs.
@@ -216,13 +216,13 @@ public static class BabyWarlockM6ClimateControl
                 }
 
                 float outside = entity.Buffs.GetCustomVar("_outsidetemp");
-                float restored = SetPoint(outside);
+                float setPoint = SetPoint(outside);
 
                 // The cvar is rounded, but the core temperature below moves toward the unrounded
                 // set point.
-                entity.Buffs.SetCustomVar(CabinCvar, Mathf.Round(restored), true);
+                entity.Buffs.SetCustomVar(CabinCvar, Mathf.Round(setPoint), true);
 
-                if (!aboard)
+                if (!buffed)
                 {
                     entity.Buffs.AddBuff(BuffName);
 
@@ -231,7 +231,7 @@ public static class BabyWarlockM6ClimateControl
                             ? entity.AttachedToEntity.entityId.ToString()
                             : "?")
                         + ": outside " + outside.ToString("0") + " F, cabin "
-                        + restored.ToString("0.0") + " F.");
+                        + setPoint.ToString("0.0") + " F.");
                 }
 
                 // The buff and cabin cvar are still set above. The core temperature is left to the
@@ -246,7 +246,7 @@ public static class BabyWarlockM6ClimateControl
                 // Step the pre-update core temperature at most 1 degree toward the set point,
                 // replacing whatever the game computed this tick. From 90 with a set point of 68,
                 // this gives 89.
-                __instance.CoreTemp = Utils.FastMoveTowards(__state, restored, 1f);
+                __instance.CoreTemp = Utils.FastMoveTowards(__state, setPoint, 1f);
                 entity.Buffs.SetCustomVar("_coretemp", __instance.CoreTemp, true);
             }
             catch (Exception e)
