@@ -27,7 +27,7 @@ public static class BabyWarlockM6ClimateControl
     };
 
     /// <summary>Biome hazard buffs the cabin shelters from.</summary>
-    internal static readonly HashSet<string> CleanAirMeters = new HashSet<string>(
+    internal static readonly HashSet<string> HazardBuffs = new HashSet<string>(
         StringComparer.OrdinalIgnoreCase)
     {
         "buffBurnt_Hazard", "buffDesert_Hazard", "buffSnow_Hazard"
@@ -283,9 +283,9 @@ public static class BabyWarlockM6ClimateControl
                 return;
             }
 
-            string meter = _params.Buff.BuffClass.Name;
+            string buffName = _params.Buff.BuffClass.Name;
 
-            if (meter == null || !CleanAirMeters.Contains(meter))
+            if (buffName == null || !HazardBuffs.Contains(buffName))
             {
                 return;
             }
@@ -300,10 +300,10 @@ public static class BabyWarlockM6ClimateControl
                 __result = !__instance.invert;
 
                 // Logs once per hazard until a player leaves a cabin.
-                if (cleanAirLogged.Add(meter))
+                if (cleanAirLogged.Add(buffName))
                 {
                     Debug.Log("[BabyWarlock] M6 climate control: clean air, the cabin shelters "
-                        + meter + " for entity " + player.entityId + ".");
+                        + buffName + " for entity " + player.entityId + ".");
                 }
             }
         }
